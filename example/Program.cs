@@ -1,0 +1,55 @@
+/*
+ * Uses the format classes as a COM client does: each class is created from its ProgId and called
+ * late-bound, as through IDispatch, with the type codes passed as plain integers.
+ * Usage: Example.exe culture number date, for example: Example.exe de-DE 1234,5- 24.12.2026
+ */
+using System;
+using Microsoft.VisualBasic;
+
+class Program
+{
+	static object Get(object o, string name, params object[] args)
+	{
+		return Interaction.CallByName(o, name, args.Length == 0 ? CallType.Get : CallType.Method, args);
+	}
+
+	static void Show(string what, object value)
+	{
+		Console.WriteLine("{0} = {1}", what, value == null ? "null" : value + " (" + value.GetType().Name + ")");
+	}
+
+	static object Create(string progId, string culture)
+	{
+		object o = Interaction.CreateObject(progId);
+		Interaction.CallByName(o, "Culture", CallType.Let, culture);
+		return o;
+	}
+
+	static void Main(string[] args)
+	{
+		string culture = args[0], number = args[1], date = args[2];
+		object numberInfo = Create("TORDEREL.BSKN.Format.DBsNumberFormatInfo", culture);
+		foreach (string name in new[] { "Culture", "LocaleID", "NumberDecimalSeparator", "NumberGroupSeparator", "PositiveSign", "NegativeSign",
+			"CurrencySymbol", "PercentSymbol", "PerMilleSymbol", "NanSymbol", "NumberFormatString", "DecimalFormatString", "DefaultDecimalFormatString" })
+			Show("DBsNumberFormatInfo." + name, Get(numberInfo, name));
+		object dateInfo = Create("TORDEREL.BSKN.Format.DBsDateTimeFormatInfo", culture);
+		foreach (string name in new[] { "Culture", "LocaleID", "DateSeparator", "TimeSeparator", "AMDesignator", "PMDesignator", "ShortDatePattern", "ShortTimePattern" })
+			Show("DBsDateTimeFormatInfo." + name, Get(dateInfo, name));
+
+		object numberFormat = Create("TORDEREL.BSKN.Format.DBsNumberFormat", culture);
+		string pattern = (string)Get(numberInfo, "DecimalFormatString");
+		for (int type = 0; type <= 6; type++)
+		{
+			object parsed = Get(numberFormat, "Parse", number, type);
+			Show("DBsNumberFormat.Parse(\"" + number + "\", " + type + ")", parsed);
+			Show("DBsNumberFormat.Format(" + (parsed ?? "null") + ", \"" + pattern + "\", " + type + ")", Get(numberFormat, "Format", parsed, pattern, type));
+		}
+		object dateFormat = Create("TORDEREL.BSKN.Format.DBsDateTimeFormat", culture);
+		for (int type = 5; type <= 6; type++)
+		{
+			object parsed = Get(dateFormat, "Parse", date, type);
+			Show("DBsDateTimeFormat.Parse(\"" + date + "\", " + type + ")", parsed);
+			Show("DBsDateTimeFormat.Format(\"" + date + "\", \"D\", " + type + ")", Get(dateFormat, "Format", date, "D", type));
+		}
+	}
+}
