@@ -1,9 +1,14 @@
 /*
  * Uses the format classes as a COM client does: each class is created from its ProgId and called
- * late-bound, as through IDispatch, with the type codes passed as plain integers.
+ * late-bound, as through IDispatch, with the type codes passed as plain integers. Then it does the
+ * native caller's part of part 002: it gives a _NumberFormat the culture and parses the number
+ * text with the four StringToNumber.
  * Usage: Example.exe culture number date, for example: Example.exe de-DE 1234,5- 24.12.2026
  */
 using System;
+using System.Globalization;
+using System.Runtime.InteropServices;
+using System.Threading;
 using Microsoft.VisualBasic;
 
 class Program
@@ -51,5 +56,23 @@ class Program
 			Show("DBsDateTimeFormat.Parse(\"" + date + "\", " + type + ")", parsed);
 			Show("DBsDateTimeFormat.Format(\"" + date + "\", \"D\", " + type + ")", Get(dateFormat, "Format", date, "D", type));
 		}
+		ParseNative(culture, number);
+	}
+
+	static unsafe void ParseNative(string culture, string number)
+	{
+		// The format object takes the calling thread's culture.
+		Thread.CurrentThread.CurrentCulture = new CultureInfo(culture);
+		_NumberFormat* format = (_NumberFormat*)Module.@new((uint)sizeof(_NumberFormat));
+		Module.InitOutputFormat((_OutputFormat*)format);
+		sbyte* text = (sbyte*)Marshal.StringToHGlobalAnsi(number);
+		long l = 0; int i = 0; double d = 0; float f = 0;
+		Console.WriteLine("StringToNumber(\"{0}\", long) returned {1}, value {2}", number, Module.StringToNumber(format, text, &l), l);
+		Console.WriteLine("StringToNumber(\"{0}\", int) returned {1}, value {2}", number, Module.StringToNumber(format, text, &i), i);
+		Console.WriteLine("StringToNumber(\"{0}\", double) returned {1}, value {2}", number, Module.StringToNumber(format, text, &d), d);
+		Console.WriteLine("StringToNumber(\"{0}\", float) returned {1}, value {2}", number, Module.StringToNumber(format, text, &f), f);
+		Marshal.FreeHGlobal((IntPtr)text);
+		Module.DestroyNumberFormat(format);
+		Module.delete(format);
 	}
 }

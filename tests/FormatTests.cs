@@ -15,11 +15,12 @@ public class FormatTests
 		return (T)o;
 	}
 
-	static T WithThreadCulture<T>(CultureInfo culture, Func<T> create)
+	// Each class starts with the calling thread's culture.
+	internal static void WithThreadCulture(CultureInfo culture, Action create)
 	{
 		CultureInfo saved = Thread.CurrentThread.CurrentCulture;
 		Thread.CurrentThread.CurrentCulture = culture;
-		try { return create(); }
+		try { create(); }
 		finally { Thread.CurrentThread.CurrentCulture = saved; }
 	}
 
@@ -113,7 +114,8 @@ public class FormatTests
 		CultureInfo culture = (CultureInfo)CultureInfo.GetCultureInfo("en-US").Clone();
 		culture.NumberFormat.NumberGroupSizes = new[] { 0 };
 		culture.NumberFormat.NumberDecimalDigits = 0;
-		INumberFormatInfo info = WithThreadCulture(culture, () => new DBsNumberFormatInfo());
+		INumberFormatInfo info = null;
+		WithThreadCulture(culture, () => info = new DBsNumberFormatInfo());
 		Assert.Equal("#,###", info.NumberFormatString);
 		Assert.Equal("#,##0.00", info.DecimalFormatString);
 		Assert.Equal("#,##0.00", info.DefaultDecimalFormatString);

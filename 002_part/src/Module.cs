@@ -20,9 +20,9 @@ internal partial class Module
 	/// Every import below skips the runtime's unmanaged-code security demand and keeps its native
 	/// signature. Parameters are raw pointers, so the caller owns lifetimes and buffer sizes.
 	/// </summary>
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl)]
 	public static extern unsafe void* malloc(uint p0);
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("msvcrt", CallingConvention = CallingConvention.Cdecl)]
 	public static extern unsafe void free(void* p0);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern int _resetstkoflw();
@@ -80,7 +80,7 @@ internal partial class Module
 	public static extern unsafe g* StringAssign(g* p0, ushort* p1);
 	[SpecialName, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern unsafe o* SimpleStringConstruct(o* p0, IAtlStringMgr* p1);
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("mfc140u", CallingConvention = CallingConvention.Cdecl)]
 	public static extern unsafe void delete(void* p0);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern unsafe void ReleaseBlock(void* p0);
@@ -115,7 +115,7 @@ internal partial class Module
 	public static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern unsafe int __CxxRegisterExceptionObject(void* p0, void* p1);
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("mfc140u", CallingConvention = CallingConvention.Cdecl)]
 	public static extern unsafe void* @new(uint p0);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern int __CxxQueryExceptionSize();
