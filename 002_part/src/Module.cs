@@ -26,7 +26,7 @@ internal partial class Module
 	public static extern unsafe void free(void* p0);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern int _resetstkoflw();
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("kernel32")]
 	public static extern unsafe int InterlockedExchange(int* p0, int p1);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern uint GetACP();
@@ -38,19 +38,19 @@ internal partial class Module
 	public static extern unsafe int GetVersionExA(_OSVERSIONINFOA* p0);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern unsafe int MultiByteToWideChar(uint p0, uint p1, sbyte* p2, int p3, ushort* p4, int p5);
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("kernel32")]
 	public static extern unsafe int WideCharToMultiByte(uint p0, uint p1, ushort* p2, int p3, sbyte* p4, int p5, sbyte* p6, int* p7);
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("mfc140u")]
 	public static extern void AfxThrowOleException(int p0);
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("mfc140u")]
 	public static extern void AfxThrowMemoryException();
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("kernel32")]
 	public static extern uint GetLastError();
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("kernel32")]
 	public static extern uint GetVersion();
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern unsafe int lstrcmpiA(sbyte* p0, sbyte* p1);
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("kernel32")]
 	public static extern unsafe int lstrlenW(ushort* p0);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern unsafe ushort* wcscpy(ushort* p0, ushort* p1);
@@ -60,21 +60,21 @@ internal partial class Module
 	public static extern unsafe sbyte* CharLowerA(sbyte* p0);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern unsafe sbyte* CharUpperA(sbyte* p0);
-	[SpecialName, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SpecialName, SuppressUnmanagedCodeSecurity, DllImport("mfc140u", CallingConvention = CallingConvention.ThisCall)]
 	public static extern unsafe g* StringConstruct(g* p0);
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("oleaut32")]
 	public static extern unsafe uint SysStringByteLen(ushort* p0);
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("oleaut32")]
 	public static extern unsafe ushort* SysAllocStringByteLen(sbyte* p0, uint p1);
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("oleaut32")]
 	public static extern unsafe int VariantCopy(tagVARIANT* p0, tagVARIANT* p1);
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("oleaut32")]
 	public static extern unsafe int VariantChangeType(tagVARIANT* p0, tagVARIANT* p1, ushort p2, ushort p3);
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("oleaut32")]
 	public static extern unsafe int VariantClear(tagVARIANT* p0);
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("oleaut32")]
 	public static extern unsafe void VariantInit(tagVARIANT* p0);
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("mfc140u")]
 	public static extern unsafe IAtlStringMgr* AfxGetStringManager();
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern unsafe g* StringAssign(g* p0, ushort* p1);
@@ -107,9 +107,9 @@ internal partial class Module
 	public static extern unsafe DBsFormatException* FormatExceptionConstruct(DBsFormatException* p0, sbyte* p1, sbyte* p2, sbyte* p3, sbyte* p4, uint p5, uint p6, uint p7, uint p8, uint p9, int p10);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern unsafe void* AllocateArray(uint p0);
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("comsupp")]
 	public static extern void _com_issue_error(int p0);
-	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
+	[SuppressUnmanagedCodeSecurity, DllImport("kernel32")]
 	public static extern unsafe int InterlockedIncrement(int* p0);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern unsafe void __CxxUnregisterExceptionObject(void* p0, int p1);
