@@ -13,7 +13,7 @@ using Microsoft.VisualBasic;
 
 class Program
 {
-	static object Get(object o, string name, params object[] args)
+	static object Call(object o, string name, params object[] args)
 	{
 		return Interaction.CallByName(o, name, args.Length == 0 ? CallType.Get : CallType.Method, args);
 	}
@@ -36,25 +36,25 @@ class Program
 		object numberInfo = Create("TORDEREL.BSKN.Format.DBsNumberFormatInfo", culture);
 		foreach (string name in new[] { "Culture", "LocaleID", "NumberDecimalSeparator", "NumberGroupSeparator", "PositiveSign", "NegativeSign",
 			"CurrencySymbol", "PercentSymbol", "PerMilleSymbol", "NanSymbol", "NumberFormatString", "DecimalFormatString", "DefaultDecimalFormatString" })
-			Show("DBsNumberFormatInfo." + name, Get(numberInfo, name));
+			Show("DBsNumberFormatInfo." + name, Call(numberInfo, name));
 		object dateInfo = Create("TORDEREL.BSKN.Format.DBsDateTimeFormatInfo", culture);
 		foreach (string name in new[] { "Culture", "LocaleID", "DateSeparator", "TimeSeparator", "AMDesignator", "PMDesignator", "ShortDatePattern", "ShortTimePattern" })
-			Show("DBsDateTimeFormatInfo." + name, Get(dateInfo, name));
+			Show("DBsDateTimeFormatInfo." + name, Call(dateInfo, name));
 
 		object numberFormat = Create("TORDEREL.BSKN.Format.DBsNumberFormat", culture);
-		string pattern = (string)Get(numberInfo, "DecimalFormatString");
+		string pattern = (string)Call(numberInfo, "DecimalFormatString");
 		for (int type = 0; type <= 6; type++)
 		{
-			object parsed = Get(numberFormat, "Parse", number, type);
+			object parsed = Call(numberFormat, "Parse", number, type);
 			Show("DBsNumberFormat.Parse(\"" + number + "\", " + type + ")", parsed);
-			Show("DBsNumberFormat.Format(" + (parsed ?? "null") + ", \"" + pattern + "\", " + type + ")", Get(numberFormat, "Format", parsed, pattern, type));
+			Show("DBsNumberFormat.Format(" + (parsed ?? "null") + ", \"" + pattern + "\", " + type + ")", Call(numberFormat, "Format", parsed, pattern, type));
 		}
 		object dateFormat = Create("TORDEREL.BSKN.Format.DBsDateTimeFormat", culture);
 		for (int type = 5; type <= 6; type++)
 		{
-			object parsed = Get(dateFormat, "Parse", date, type);
+			object parsed = Call(dateFormat, "Parse", date, type);
 			Show("DBsDateTimeFormat.Parse(\"" + date + "\", " + type + ")", parsed);
-			Show("DBsDateTimeFormat.Format(\"" + date + "\", \"D\", " + type + ")", Get(dateFormat, "Format", date, "D", type));
+			Show("DBsDateTimeFormat.Format(\"" + date + "\", \"D\", " + type + ")", Call(dateFormat, "Format", date, "D", type));
 		}
 		ParseNative(culture, number);
 	}
