@@ -130,7 +130,7 @@ public unsafe class HelperTests
 	[Fact]
 	public void ScratchMemoryAndConversion()
 	{
-		f* buffer = Module.InitTempBuffer(New<f>());
+		CTempBuffer* buffer = Module.InitTempBuffer(New<CTempBuffer>());
 		Assert.True(Module.TempBufferAllocate(buffer, 128) == (byte*)buffer + 4);
 		Assert.True(Module.TempBufferAllocateBytes(buffer, 128) == (byte*)buffer + 4);
 		Module.ReleaseTempBuffer(buffer);
@@ -141,14 +141,14 @@ public unsafe class HelperTests
 		Assert.True(Module.TempBufferAllocate(buffer, 129) != (byte*)buffer + 4);
 		Module.FreeTempBufferHeap(buffer);
 
-		_ATL_SAFE_ALLOCA_IMPL.d* list = Module.InitSafeAllocaList(New<_ATL_SAFE_ALLOCA_IMPL.d>());
+		_ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager* list = Module.InitSafeAllocaList(New<_ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager>());
 		byte* first = (byte*)Module.SafeAllocaAllocate(list, 100);
 		byte* second = (byte*)Module.SafeAllocaAllocate(list, 10);
-		var head = (_ATL_SAFE_ALLOCA_IMPL.d.CAtlSafeAllocBufferNode*)*(int*)list;
+		var head = (_ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager.CAtlSafeAllocBufferNode*)*(int*)list;
 		Assert.True(Module.SafeAllocaNodeData(head) == second);
 		Assert.Equal((int)(first - 8), *(int*)head);
 
-		e* conversion = New<e>();
+		CW2AEX* conversion = New<CW2AEX>();
 		*(int*)conversion = (int)((byte*)conversion + 4);
 		fixed (char* text = "héllo") Module.ConvertWideToMultiByte(conversion, (ushort*)text, 65001);
 		Assert.True(Module.ConversionBufferPointer(conversion) == (byte*)conversion + 4);
@@ -170,7 +170,7 @@ public unsafe class HelperTests
 		Module.CheckComError(1);
 		AssertComError(unchecked((int)0x80070057), () => Module.CheckComError(unchecked((int)0x80070057)));
 		// "€€" needs 7 UTF-8 bytes, past the 6 that ConvertWideToMultiByte allows.
-		e* conversion = New<e>();
+		CW2AEX* conversion = New<CW2AEX>();
 		*(int*)conversion = (int)((byte*)conversion + 4);
 		AssertComError(unchecked((int)0x8007007A), () =>
 		{

@@ -61,7 +61,7 @@ internal partial class Module
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern unsafe sbyte* CharUpperA(sbyte* p0);
 	[SpecialName, SuppressUnmanagedCodeSecurity, DllImport("mfc140u", CallingConvention = CallingConvention.ThisCall)]
-	public static extern unsafe g* StringConstruct(g* p0);
+	public static extern unsafe CStringT* StringConstruct(CStringT* p0);
 	[SuppressUnmanagedCodeSecurity, DllImport("oleaut32")]
 	public static extern unsafe uint SysStringByteLen(ushort* p0);
 	[SuppressUnmanagedCodeSecurity, DllImport("oleaut32")]
@@ -77,22 +77,22 @@ internal partial class Module
 	[SuppressUnmanagedCodeSecurity, DllImport("mfc140u")]
 	public static extern unsafe IAtlStringMgr* AfxGetStringManager();
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	public static extern unsafe g* StringAssign(g* p0, ushort* p1);
+	public static extern unsafe CStringT* StringAssign(CStringT* p0, ushort* p1);
 	[SpecialName, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	public static extern unsafe o* SimpleStringConstruct(o* p0, IAtlStringMgr* p1);
+	public static extern unsafe CSimpleStringT* SimpleStringConstruct(CSimpleStringT* p0, IAtlStringMgr* p1);
 	[SuppressUnmanagedCodeSecurity, DllImport("mfc140u", CallingConvention = CallingConvention.Cdecl)]
 	public static extern unsafe void delete(void* p0);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern unsafe void ReleaseBlock(void* p0);
 	[SpecialName, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	public static extern unsafe g* StringConstruct(g* p0, sbyte* p1);
+	public static extern unsafe CStringT* StringConstruct(CStringT* p0, sbyte* p1);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	[return: MarshalAs(UnmanagedType.U1)]
-	public static extern unsafe bool SimpleStringIsEmpty(o* p0);
+	public static extern unsafe bool SimpleStringIsEmpty(CSimpleStringT* p0);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	public static extern unsafe void StringDestroy(g* p0);
+	public static extern unsafe void StringDestroy(CStringT* p0);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	public static extern unsafe g* StringAssign(g* p0, g* p1);
+	public static extern unsafe CStringT* StringAssign(CStringT* p0, CStringT* p1);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern unsafe int CompareStringA(uint p0, uint p1, sbyte* p2, int p3, sbyte* p4, int p5);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
@@ -102,7 +102,7 @@ internal partial class Module
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern unsafe void _CxxThrowException(void* p0, _s__ThrowInfo* p1);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
-	public static extern unsafe sbyte* SimpleStringGetString(o* p0);
+	public static extern unsafe sbyte* SimpleStringGetString(CSimpleStringT* p0);
 	[SpecialName, SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
 	public static extern unsafe DBsFormatException* FormatExceptionConstruct(DBsFormatException* p0, sbyte* p1, sbyte* p2, sbyte* p3, sbyte* p4, uint p5, uint p6, uint p7, uint p8, uint p9, int p10);
 	[SuppressUnmanagedCodeSecurity, MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.Unmanaged)]
@@ -225,7 +225,7 @@ internal partial class Module
 	public unsafe static CArchive* CopyArchive(CArchive* p, CArchive* arSrc)
 	{
 		// Constructs the string member that sits at byte offset 20 of p.
-		Module.StringConstruct((g*)((byte*)p + 20));
+		Module.StringConstruct((CStringT*)((byte*)p + 20));
 		return p;
 	}
 
@@ -358,16 +358,16 @@ internal partial class Module
 	/// An empty list is a head pointer of 0.
 	/// </summary>
 	[SpecialName]
-	public unsafe static _ATL_SAFE_ALLOCA_IMPL.d* InitSafeAllocaList(_ATL_SAFE_ALLOCA_IMPL.d* p)
+	public unsafe static _ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager* InitSafeAllocaList(_ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager* p)
 	{
 		*(int*)p = 0;
 		return p;
 	}
 
-	public unsafe static void* SafeAllocaAllocate(_ATL_SAFE_ALLOCA_IMPL.d* p, uint nRequestedSize)
+	public unsafe static void* SafeAllocaAllocate(_ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager* p, uint nRequestedSize)
 	{
 		// 8 extra bytes hold the node header, so a 100-byte request mallocs 108.
-		_ATL_SAFE_ALLOCA_IMPL.d.CAtlSafeAllocBufferNode* ptr = (_ATL_SAFE_ALLOCA_IMPL.d.CAtlSafeAllocBufferNode*)Module.malloc(nRequestedSize + 8u);
+		_ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager.CAtlSafeAllocBufferNode* ptr = (_ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager.CAtlSafeAllocBufferNode*)Module.malloc(nRequestedSize + 8u);
 		// Failure returns null rather than throwing, and the list stays unchanged.
 		if (ptr == null)
 		{
@@ -385,13 +385,13 @@ internal partial class Module
 	/// before the pointer is used.
 	/// </summary>
 	[SpecialName]
-	public unsafe static f* InitTempBuffer(f* p)
+	public unsafe static CTempBuffer* InitTempBuffer(CTempBuffer* p)
 	{
 		*(int*)p = 0;
 		return p;
 	}
 
-	public unsafe static void ReleaseTempBuffer(f* p)
+	public unsafe static void ReleaseTempBuffer(CTempBuffer* p)
 	{
 		// The first field points either at the inline area at offset 4 or at heap memory, and only
 		// heap memory is freed. A buffer never allocated still holds 0, which reaches free(null),
@@ -402,12 +402,12 @@ internal partial class Module
 		}
 	}
 
-	public unsafe static sbyte* TempBufferPointer(f* p)
+	public unsafe static sbyte* TempBufferPointer(CTempBuffer* p)
 	{
 		return (sbyte*)*(int*)p;
 	}
 
-	public unsafe static sbyte* TempBufferAllocate(f* p, uint nElements)
+	public unsafe static sbyte* TempBufferAllocate(CTempBuffer* p, uint nElements)
 	{
 		// Requests above 128 go to the heap, which throws on failure. Smaller ones use the inline
 		// area that starts 4 bytes into the object.
@@ -422,7 +422,7 @@ internal partial class Module
 		return (sbyte*)*(int*)p;
 	}
 
-	public unsafe static void ReleaseConversionBuffer(e* p)
+	public unsafe static void ReleaseConversionBuffer(CW2AEX* p)
 	{
 		// Frees only a heap pointer, never the inline area at offset 4. A null pointer reaches
 		// free(null), which does nothing.
@@ -433,7 +433,7 @@ internal partial class Module
 		}
 	}
 
-	public unsafe static sbyte* ConversionBufferPointer(e* p)
+	public unsafe static sbyte* ConversionBufferPointer(CW2AEX* p)
 	{
 		return (sbyte*)*(int*)p;
 	}
@@ -442,7 +442,7 @@ internal partial class Module
 	/// Follows the same rule as TempBufferAllocate: 128 bytes or fewer stay inline, and 129 or more
 	/// are heap-allocated.
 	/// </summary>
-	public unsafe static sbyte* TempBufferAllocateBytes(f* p, uint nBytes)
+	public unsafe static sbyte* TempBufferAllocateBytes(CTempBuffer* p, uint nBytes)
 	{
 		if (nBytes > 128u)
 		{
@@ -455,12 +455,12 @@ internal partial class Module
 		return (sbyte*)*(int*)p;
 	}
 
-	public unsafe static void FreeTempBufferHeap(f* p)
+	public unsafe static void FreeTempBufferHeap(CTempBuffer* p)
 	{
 		Module.free((void*)*(int*)p);
 	}
 
-	public unsafe static void ConvertWideToMultiByte(e* p, ushort* psz, uint nCodePage)
+	public unsafe static void ConvertWideToMultiByte(CW2AEX* p, ushort* psz, uint nCodePage)
 	{
 		if (psz == null)
 		{
@@ -501,7 +501,7 @@ internal partial class Module
 	/// <summary>
 	/// Data starts 8 bytes after the node header, matching the offset SafeAllocaAllocate hands out.
 	/// </summary>
-	public unsafe static void* SafeAllocaNodeData(_ATL_SAFE_ALLOCA_IMPL.d.CAtlSafeAllocBufferNode* p)
+	public unsafe static void* SafeAllocaNodeData(_ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager.CAtlSafeAllocBufferNode* p)
 	{
 		return (void*)((byte*)p + 8);
 	}
@@ -509,7 +509,7 @@ internal partial class Module
 	/// <summary>
 	/// Throws instead of returning null, and on failure p is left unchanged.
 	/// </summary>
-	public unsafe static void AllocateTempBufferHeap(f* p, uint nBytes)
+	public unsafe static void AllocateTempBufferHeap(CTempBuffer* p, uint nBytes)
 	{
 		sbyte* ptr = (sbyte*)Module.malloc(nBytes);
 		if (ptr == null)

@@ -7,21 +7,21 @@ using System.Runtime.InteropServices;
 
 namespace ATL
 {
-	/// <summary>CStringT: one pointer to its string data.</summary>
+	/// <summary>One pointer to its string data.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 4), NativeCppClass]
-	internal struct g { }
+	internal struct CStringT { }
 
-	/// <summary>CSimpleStringT: one pointer to its string data.</summary>
+	/// <summary>One pointer to its string data.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 4), NativeCppClass]
-	internal struct o { }
+	internal struct CSimpleStringT { }
 
-	/// <summary>CTempBuffer: the data pointer, then a 128-byte inline area at offset 4.</summary>
+	/// <summary>The data pointer, then a 128-byte inline area at offset 4.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 132), NativeCppClass]
-	internal struct f { }
+	internal struct CTempBuffer { }
 
-	/// <summary>CW2AEX: the converted text's pointer, then a 128-byte inline area at offset 4.</summary>
+	/// <summary>The converted text's pointer, then a 128-byte inline area at offset 4.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 132), NativeCppClass]
-	internal struct e { }
+	internal struct CW2AEX { }
 
 	/// <summary>The BSTR pointer.</summary>
 	[StructLayout(LayoutKind.Sequential, Size = 4), NativeCppClass]
@@ -39,7 +39,7 @@ namespace ATL
 	{
 		/// <summary>The safe-alloca list: the head node's pointer.</summary>
 		[StructLayout(LayoutKind.Sequential, Size = 4), NativeCppClass]
-		internal struct d
+		internal struct CAtlSafeAllocBufferManager
 		{
 			/// <summary>The next node's pointer, padded to 8 bytes; the data follows.</summary>
 			[StructLayout(LayoutKind.Sequential, Size = 8), NativeCppClass]
