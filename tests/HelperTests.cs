@@ -186,7 +186,7 @@ public unsafe class HelperTests
 		Assert.True(Module.InterlockedExchangePointer(slot, (void*)2) == (void*)1);
 		Module.SelectPlatformThunk(slot, (void*)0x9, (void*)0x17);
 		Assert.Equal(0x17, *(int*)slot);
-		Assert.Equal(1u, Module.cl & 1u);
+		Assert.Equal(1u, Module.PlatformTestFlags & 1u);
 		Assert.Equal(3u, Module.GetVersionFlags());
 
 		CFileTimeSpan* span = New<CFileTimeSpan>(), spanCopy = New<CFileTimeSpan>();

@@ -73,7 +73,7 @@ public unsafe class NativeTests
 		{
 			_NumberFormat* p = NewNumberFormat("de-DE");
 			FormatCultureInfo* culture = Module.GetFormatCulture((_OutputFormat*)p);
-			Assert.Equal("de-DE", Module.qs(culture).Name);
+			Assert.Equal("de-DE", Module.GetCulture(culture).Name);
 			GCHandle handle = GCHandle.FromIntPtr(new IntPtr(*(int*)culture));
 			routine(new IntPtr(p));
 			Assert.Null(handle.Target);

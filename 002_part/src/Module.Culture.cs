@@ -10,14 +10,14 @@ using System.Runtime.InteropServices;
 internal partial class Module
 {
 	/// <summary>
-	/// Bit 0 is set once cg holds the platform test's answer.
+	/// Bit 0 is set once IsWin9x holds the platform test's answer.
 	/// </summary>
-	public static uint cl;
+	public static uint PlatformTestFlags;
 
 	/// <summary>
 	/// True on Windows 9x, where SelectPlatformThunk picks the Win9x routine.
 	/// </summary>
-	public static bool cg;
+	public static bool IsWin9x;
 
 	/// <summary>
 	/// Gives the format object the calling thread's current culture, as the 001 classes start
@@ -36,7 +36,7 @@ internal partial class Module
 	/// <summary>
 	/// The culture held by the GCHandle in the first 4 bytes.
 	/// </summary>
-	public unsafe static CultureInfo qs(FormatCultureInfo* p)
+	public unsafe static CultureInfo GetCulture(FormatCultureInfo* p)
 	{
 		return (CultureInfo)GCHandle.FromIntPtr(new IntPtr(*(int*)p)).Target;
 	}
@@ -44,7 +44,7 @@ internal partial class Module
 	/// <summary>
 	/// The base teardown of every format object: releases its FormatCultureInfo and the memory.
 	/// </summary>
-	public unsafe static void qi(_OutputFormat* p)
+	public unsafe static void DestroyOutputFormat(_OutputFormat* p)
 	{
 		Module.DeleteFormatCultureInfo(Module.GetFormatCulture(p), 1u);
 	}

@@ -189,16 +189,17 @@ internal partial class Module
 
 	public static unsafe void SelectPlatformThunk(void** ppThunk, void* pfnWin9x, void* pfnNT)
 	{
-		// The platform test runs only once: bit 0 of cl records that cg already holds the answer.
-		if ((Module.cl & 1u) == 0u)
+		// The platform test runs only once: bit 0 of PlatformTestFlags records that IsWin9x
+		// already holds the answer.
+		if ((Module.PlatformTestFlags & 1u) == 0u)
 		{
-			Module.cl |= 1u;
-			// GetVersion sets its top bit on Windows 9x, so cg is true there and pfnWin9x is
+			Module.PlatformTestFlags |= 1u;
+			// GetVersion sets its top bit on Windows 9x, so IsWin9x is true there and pfnWin9x is
 			// chosen.
-			Module.cg = ((Module.GetVersion() >> 31 & 1u) != 0u);
+			Module.IsWin9x = ((Module.GetVersion() >> 31 & 1u) != 0u);
 		}
 		void* value;
-		if (Module.cg)
+		if (Module.IsWin9x)
 		{
 			value = pfnWin9x;
 		}
@@ -347,11 +348,12 @@ internal partial class Module
 	}
 
 	/// <summary>
-	/// Every Destroy* format routine here casts its object to _OutputFormat and hands it to qi.
+	/// Every Destroy* format routine here casts its object to _OutputFormat and hands it to
+	/// DestroyOutputFormat.
 	/// </summary>
 	public unsafe static void DestroyDateTimeFormat(_DateTimeFormat* p)
 	{
-		Module.qi((_OutputFormat*)p);
+		Module.DestroyOutputFormat((_OutputFormat*)p);
 	}
 
 	/// <summary>
@@ -521,7 +523,7 @@ internal partial class Module
 
 	public unsafe static void DestroyDateTimeFormatInfo(_DateTimeFormatInfo* p)
 	{
-		Module.qi((_OutputFormat*)p);
+		Module.DestroyOutputFormat((_OutputFormat*)p);
 	}
 
 	/// <summary>
@@ -623,11 +625,11 @@ internal partial class Module
 
 	public unsafe static void DestroyNumberFormat(_NumberFormat* p)
 	{
-		Module.qi((_OutputFormat*)p);
+		Module.DestroyOutputFormat((_OutputFormat*)p);
 	}
 
 	/// <summary>
-	/// Resolves the culture through GetFormatCulture and qs, then parses the text from
+	/// Resolves the culture through GetFormatCulture and GetCulture, then parses the text from
 	/// PrepareNumber as Int64 and returns 1 on success. Any exception, such as malformed text or
 	/// overflow, returns 0 and leaves *toLongLong unwritten.
 	/// </summary>
@@ -636,7 +638,7 @@ internal partial class Module
 		int result;
 		try
 		{
-			System.Globalization.NumberFormatInfo numberFormat = Module.qs(Module.GetFormatCulture((_OutputFormat*)p)).NumberFormat;
+			System.Globalization.NumberFormatInfo numberFormat = Module.GetCulture(Module.GetFormatCulture((_OutputFormat*)p)).NumberFormat;
 			long num = Convert.ToInt64(Module.PrepareNumber(fromString), numberFormat);
 			*toLongLong = num;
 			result = 1;
@@ -658,7 +660,7 @@ internal partial class Module
 		int result;
 		try
 		{
-			System.Globalization.NumberFormatInfo numberFormat = Module.qs(Module.GetFormatCulture((_OutputFormat*)p)).NumberFormat;
+			System.Globalization.NumberFormatInfo numberFormat = Module.GetCulture(Module.GetFormatCulture((_OutputFormat*)p)).NumberFormat;
 			int num = Convert.ToInt32(Module.PrepareNumber(fromString), numberFormat);
 			*toLong = num;
 			result = 1;
@@ -674,7 +676,7 @@ internal partial class Module
 	{
 		try
 		{
-			System.Globalization.NumberFormatInfo numberFormat = Module.qs(Module.GetFormatCulture((_OutputFormat*)p)).NumberFormat;
+			System.Globalization.NumberFormatInfo numberFormat = Module.GetCulture(Module.GetFormatCulture((_OutputFormat*)p)).NumberFormat;
 			double num = Convert.ToDouble(Module.PrepareNumber(fromString), numberFormat);
 			*toDouble = num;
 		}
@@ -693,7 +695,7 @@ internal partial class Module
 	{
 		try
 		{
-			System.Globalization.NumberFormatInfo numberFormat = Module.qs(Module.GetFormatCulture((_OutputFormat*)p)).NumberFormat;
+			System.Globalization.NumberFormatInfo numberFormat = Module.GetCulture(Module.GetFormatCulture((_OutputFormat*)p)).NumberFormat;
 			float num = Convert.ToSingle(Module.PrepareNumber(fromString), numberFormat);
 			*toFloat = num;
 		}
@@ -706,7 +708,7 @@ internal partial class Module
 
 	public unsafe static void DestroyNumberFormatInfo(_NumberFormatInfo* p)
 	{
-		Module.qi((_OutputFormat*)p);
+		Module.DestroyOutputFormat((_OutputFormat*)p);
 	}
 
 	/// <summary>
