@@ -239,24 +239,24 @@ internal partial class Module
 	[SpecialName]
 	public unsafe static CComBSTR* CopyBstr(CComBSTR* p, CComBSTR* src)
 	{
-		int num;
+		int copy;
 		// The BSTR pointer is the first 4 bytes. A null source yields a null copy without
 		// allocating.
-		uint num2 = (uint)(*(int*)src);
-		if (num2 == 0u)
+		uint source = (uint)(*(int*)src);
+		if (source == 0u)
 		{
-			num = 0;
+			copy = 0;
 		}
 		else
 		{
 			// Copying by byte length keeps embedded nulls and odd byte counts that a
 			// character-count copy would drop.
-			num = (int)Module.SysAllocStringByteLen((sbyte*)*(int*)src, Module.SysStringByteLen((ushort*)num2));
+			copy = (int)Module.SysAllocStringByteLen((sbyte*)*(int*)src, Module.SysStringByteLen((ushort*)source));
 		}
-		*(int*)p = num;
+		*(int*)p = copy;
 		// The copy has failed only when the source was non-null but the allocation returned null,
 		// and that case throws out-of-memory.
-		if (*(int*)src != 0 && num == 0)
+		if (*(int*)src != 0 && copy == 0)
 		{
 			Module.ThrowHResult(-2147024882);
 		}
@@ -269,12 +269,12 @@ internal partial class Module
 	/// </summary>
 	public unsafe static ushort* BstrCopy(CComBSTR* p)
 	{
-		uint num = (uint)(*(int*)p);
-		if (num == 0u)
+		uint bstr = (uint)(*(int*)p);
+		if (bstr == 0u)
 		{
 			return null;
 		}
-		return Module.SysAllocStringByteLen((sbyte*)*(int*)p, Module.SysStringByteLen((ushort*)num));
+		return Module.SysAllocStringByteLen((sbyte*)*(int*)p, Module.SysStringByteLen((ushort*)bstr));
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -291,13 +291,13 @@ internal partial class Module
 	public unsafe static CComVariant* CopyComVariant(CComVariant* p, CComVariant* varSrc)
 	{
 		*(short*)p = 0;
-		int num = Module.VariantCopy((tagVARIANT*)p, (tagVARIANT*)varSrc);
+		int hr = Module.VariantCopy((tagVARIANT*)p, (tagVARIANT*)varSrc);
 		// On failure the variant becomes VT_ERROR (10) with the HRESULT in its payload at offset
 		// 8, so the copy holds the error instead of throwing.
-		if (num < 0)
+		if (hr < 0)
 		{
 			*(short*)p = 10;
-			*(int*)((byte*)p + 8) = num;
+			*(int*)((byte*)p + 8) = hr;
 		}
 		return p;
 	}
@@ -317,11 +317,11 @@ internal partial class Module
 	/// </summary>
 	public unsafe static void ComVariantInternalCopy(CComVariant* p, tagVARIANT* pSrc)
 	{
-		int num = Module.VariantCopy((tagVARIANT*)p, pSrc);
-		if (num < 0)
+		int hr = Module.VariantCopy((tagVARIANT*)p, pSrc);
+		if (hr < 0)
 		{
 			*(short*)p = 10;
-			*(int*)((byte*)p + 8) = num;
+			*(int*)((byte*)p + 8) = hr;
 		}
 	}
 
@@ -369,17 +369,17 @@ internal partial class Module
 	public unsafe static void* SafeAllocaAllocate(_ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager* p, uint nRequestedSize)
 	{
 		// 8 extra bytes hold the node header, so a 100-byte request mallocs 108.
-		_ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager.CAtlSafeAllocBufferNode* ptr = (_ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager.CAtlSafeAllocBufferNode*)Module.malloc(nRequestedSize + 8u);
+		_ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager.CAtlSafeAllocBufferNode* node = (_ATL_SAFE_ALLOCA_IMPL.CAtlSafeAllocBufferManager.CAtlSafeAllocBufferNode*)Module.malloc(nRequestedSize + 8u);
 		// Failure returns null rather than throwing, and the list stays unchanged.
-		if (ptr == null)
+		if (node == null)
 		{
 			return null;
 		}
-		*(int*)ptr = *(int*)p;
-		*(int*)p = (int)ptr;
+		*(int*)node = *(int*)p;
+		*(int*)p = (int)node;
 		// The new node is pushed at the head of the list, and the caller gets the address just
 		// past its 8-byte header, the same address SafeAllocaNodeData computes.
-		return (void*)((byte*)ptr + 8);
+		return (void*)((byte*)node + 8);
 	}
 
 	/// <summary>
@@ -428,10 +428,10 @@ internal partial class Module
 	{
 		// Frees only a heap pointer, never the inline area at offset 4. A null pointer reaches
 		// free(null), which does nothing.
-		uint num = (uint)(*(int*)p);
-		if (num != (uint)((byte*)p + 4))
+		uint buffer = (uint)(*(int*)p);
+		if (buffer != (uint)((byte*)p + 4))
 		{
-			Module.free((void*)num);
+			Module.free((void*)buffer);
 		}
 	}
 
@@ -472,13 +472,13 @@ internal partial class Module
 		{
 			// The length counts the terminator so the output ends null-terminated: "abc" gives 4
 			// characters and an 8-byte output budget.
-			int num = Module.lstrlenW(psz) + 1;
-			int num2 = num * 2;
+			int nLength = Module.lstrlenW(psz) + 1;
+			int nBytes = nLength * 2;
 			// Budgets above 128 bytes go to the heap. A 100-character string needs 202 bytes and
 			// is malloc'd, and a null result throws out-of-memory.
-			if (num2 > 128)
+			if (nBytes > 128)
 			{
-				void* ptr = Module.malloc((uint)num2);
+				void* ptr = Module.malloc((uint)nBytes);
 				*(int*)p = (int)ptr;
 				if (ptr == null)
 				{
@@ -488,7 +488,7 @@ internal partial class Module
 			// For 128 bytes or fewer the destination is whatever p's first field already points
 			// at, so that pointer must reference usable storage before the call. A zero return
 			// means the conversion failed, and the error is thrown from GetLastError.
-			if (Module.WideCharToMultiByte(nCodePage, 0u, psz, num, (sbyte*)*(int*)p, num2, null, null) == 0)
+			if (Module.WideCharToMultiByte(nCodePage, 0u, psz, nLength, (sbyte*)*(int*)p, nBytes, null, null) == 0)
 			{
 				Module.ThrowLastWin32Error();
 			}
@@ -543,21 +543,21 @@ internal partial class Module
 		// A _bstr_t holds one pointer to shared data whose reference count lives at offset 8.
 		// Copying shares that data and bumps the count, while a null pointer stays null with no
 		// count touched.
-		int num = *(int*)s;
-		*(int*)p = num;
-		if (num != 0)
+		int data = *(int*)s;
+		*(int*)p = data;
+		if (data != 0)
 		{
-			Module.InterlockedIncrement((int*)(num + 8));
+			Module.InterlockedIncrement((int*)(data + 8));
 		}
 		return p;
 	}
 
 	public unsafe static void AddRefBstrT(_bstr_t* p)
 	{
-		uint num = (uint)(*(int*)p);
-		if (num != 0u)
+		uint data = (uint)(*(int*)p);
+		if (data != 0u)
 		{
-			Module.InterlockedIncrement((int*)(num + 8u));
+			Module.InterlockedIncrement((int*)(data + 8u));
 		}
 	}
 
@@ -566,9 +566,9 @@ internal partial class Module
 	/// </summary>
 	public unsafe static uint DataAddRef(_bstr_t.Data_t* p)
 	{
-		_bstr_t.Data_t* ptr = (_bstr_t.Data_t*)((byte*)p + 8);
-		Module.InterlockedIncrement((int*)ptr);
-		return (uint)(*(int*)ptr);
+		int* refCount = (int*)((byte*)p + 8);
+		Module.InterlockedIncrement(refCount);
+		return (uint)(*refCount);
 	}
 
 	[SpecialName]
@@ -584,10 +584,10 @@ internal partial class Module
 		// VariantInit gives VariantCopy an empty destination to clear. A failed copy then throws
 		// through _com_issue_error, instead of storing VT_ERROR the way CopyComVariant does.
 		Module.VariantInit((tagVARIANT*)p);
-		int num = Module.VariantCopy((tagVARIANT*)p, (tagVARIANT*)varSrc);
-		if (num < 0)
+		int hr = Module.VariantCopy((tagVARIANT*)p, (tagVARIANT*)varSrc);
+		if (hr < 0)
 		{
-			Module._com_issue_error(num);
+			Module._com_issue_error(hr);
 		}
 		return p;
 	}
@@ -603,10 +603,10 @@ internal partial class Module
 		// skipped. Otherwise VariantChangeType runs with no flags, and a failure throws.
 		if (p != pSrc || vartype != *(ushort*)p)
 		{
-			int num = Module.VariantChangeType((tagVARIANT*)p, (tagVARIANT*)pSrc, 0, vartype);
-			if (num < 0)
+			int hr = Module.VariantChangeType((tagVARIANT*)p, (tagVARIANT*)pSrc, 0, vartype);
+			if (hr < 0)
 			{
-				Module._com_issue_error(num);
+				Module._com_issue_error(hr);
 			}
 		}
 	}
@@ -616,10 +616,10 @@ internal partial class Module
 	/// </summary>
 	public unsafe static void ClearVariantT(_variant_t* p)
 	{
-		int num = Module.VariantClear((tagVARIANT*)p);
-		if (num < 0)
+		int hr = Module.VariantClear((tagVARIANT*)p);
+		if (hr < 0)
 		{
-			Module._com_issue_error(num);
+			Module._com_issue_error(hr);
 		}
 	}
 
@@ -639,8 +639,7 @@ internal partial class Module
 		try
 		{
 			System.Globalization.NumberFormatInfo numberFormat = Module.GetCulture(Module.GetFormatCulture((_OutputFormat*)p)).NumberFormat;
-			long num = Convert.ToInt64(Module.PrepareNumber(fromString), numberFormat);
-			*toLongLong = num;
+			*toLongLong = Convert.ToInt64(Module.PrepareNumber(fromString), numberFormat);
 			result = 1;
 		}
 		catch (Exception)
@@ -661,8 +660,7 @@ internal partial class Module
 		try
 		{
 			System.Globalization.NumberFormatInfo numberFormat = Module.GetCulture(Module.GetFormatCulture((_OutputFormat*)p)).NumberFormat;
-			int num = Convert.ToInt32(Module.PrepareNumber(fromString), numberFormat);
-			*toLong = num;
+			*toLong = Convert.ToInt32(Module.PrepareNumber(fromString), numberFormat);
 			result = 1;
 		}
 		catch (Exception)
@@ -677,8 +675,7 @@ internal partial class Module
 		try
 		{
 			System.Globalization.NumberFormatInfo numberFormat = Module.GetCulture(Module.GetFormatCulture((_OutputFormat*)p)).NumberFormat;
-			double num = Convert.ToDouble(Module.PrepareNumber(fromString), numberFormat);
-			*toDouble = num;
+			*toDouble = Convert.ToDouble(Module.PrepareNumber(fromString), numberFormat);
 		}
 		catch (Exception)
 		{
@@ -696,8 +693,7 @@ internal partial class Module
 		try
 		{
 			System.Globalization.NumberFormatInfo numberFormat = Module.GetCulture(Module.GetFormatCulture((_OutputFormat*)p)).NumberFormat;
-			float num = Convert.ToSingle(Module.PrepareNumber(fromString), numberFormat);
-			*toFloat = num;
+			*toFloat = Convert.ToSingle(Module.PrepareNumber(fromString), numberFormat);
 		}
 		catch (Exception)
 		{
